@@ -9,13 +9,11 @@ namespace LannoLor.ClipConv
 	/// <summary>
 	/// The header takes up bytes 0 to 11, so the item list begins at offset 12.
 	/// </summary>
-	[StructLayout( LayoutKind.Explicit )]
+	[StructLayout( LayoutKind.Sequential )]
 	public class ClipFile
 	{
-		[FieldOffset( 0 )]
 		public ClipHeader Header;
 
-		[FieldOffset( 12 )]
 		public ClipItem[] Items;
 
 		/// <summary>
@@ -316,8 +314,10 @@ namespace LannoLor.ClipConv
 		[FieldOffset( 552 )]
 		public uint Unknown1;
 
-		[MarshalAs( UnmanagedType.ByValArray, SizeConst = 6, ArraySubType = UnmanagedType.U1 )]
 		[FieldOffset( 556 )]
-		public byte[] Unknown2;
+		public uint Unknown2;
+
+		[FieldOffset( 560 )]
+		public ushort Unknown3;
 	}
 }

@@ -101,7 +101,7 @@ namespace LannoLor
             // Cancelling the dialog is not handled separately here; the file check that follows
             // decides whether to quit.
             var method = op.DraratiaFiles.CheckFiles();
-            if (method != DraratiaFiles.FileStatus.OK)
+            if (method != DraratiaFiles.FileStatus.Success)
             {
                 MessageBox.Show(DraratiaFiles.GetStatusString(method));
                 return;
@@ -116,10 +116,8 @@ namespace LannoLor
             p.WaitForInputIdle();
 
             ToolForm tf = new ToolForm();
-            // Show runs before options is assigned, so the window is always built with the default
-            // clipping button text.
-            tf.Show(p);
             tf.options = op;
+            tf.Show(p);
             Application.Run(tf);
             // This writes to section "SETTING" while every other setting uses "Setting"; INI
             // section names are not case sensitive.
@@ -254,7 +252,7 @@ namespace LannoLor
             var r = mw.SaveClip(binPath);
             switch (r)
             {
-                case DraratiaWindow.SaveResult.OK:
+                case DraratiaWindow.SaveResult.Success:
                     var root = new TreeNode(binPath);
                     var totalTime = TimeSpan.Zero;
                     foreach (var d in mw.GetListData())
@@ -295,10 +293,10 @@ namespace LannoLor
                         MessageBox.Show(this, "切り出し時間が短いかもしれません");
                     }
                     break;
-                case DraratiaWindow.SaveResult.NotFoundDialog:
+                case DraratiaWindow.SaveResult.NoSaveDialog:
                     MessageBox.Show(this, "セーブダイアログが見つかりませんでした");
                     break;
-                case DraratiaWindow.SaveResult.NotWritingBin:
+                case DraratiaWindow.SaveResult.NoSaveFile:
                     MessageBox.Show(this, "binファイルの書き込みを検出できませんでした。");
                     break;
             }

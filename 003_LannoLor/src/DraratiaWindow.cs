@@ -218,8 +218,8 @@ namespace LannoLor
             result = API.SendMessage(this.hSlider1, API.TBM_GETRANGEMAX, 0, 0);
             range_max = result.ToInt32(); //return range max
 
-            // An int can never exceed int.MaxValue, so only the lower bound is applied here.
-            if (value > int.MaxValue) { value = range_max; }
+            // The index is clamped to the slider's range.
+            if (value > range_max) { value = range_max; }
             else if (value < range_min) { value = range_min; }
 
             API.SendMessage(this.hSlider1, 0x405, 1, value); // TBM_SETPOS
