@@ -139,7 +139,7 @@ unsigned GetCurrentThreadId(void)
 
 int SetSuspendState(int hibernate, int forceCritical, int disableWakeEvent)
 {
-	fprintf(stderr, "SetSuspendState: %s\n", hibernate ? "hibernate" : "sleep");
+	fprintf(stderr, "SetSuspendState: %s\n", hibernate ? "hibernate" : "standby");
 	return 1;
 }
 
