@@ -117,8 +117,8 @@ namespace LannoLor.Stubs
             {
                 case "FindWindowEx":
                     long parent = long.Parse(a[1]), after = long.Parse(a[2]);
-                    int start = after == 0 ? 0 : windows.FindIndex(x => x.Handle == after) + 1;
-                    Window found = start < 0 ? null : windows.Skip(start).FirstOrDefault(x => x.Parent == parent
+                    int start = windows.FindIndex(x => x.Handle == after) + 1; // 0 for after 0
+                    Window found = start == 0 && after != 0 ? null : windows.Skip(start).FirstOrDefault(x => x.Parent == parent
                         && (a[3] == "-" || Same(x.Class, a[3].Substring(1)))
                         && (a[4] == "-" || Same(x.Text, a[4].Substring(1))));
                     return found == null ? "0" : found.Handle.ToString();
