@@ -132,6 +132,8 @@ namespace LannoLor
             if (options != null)
             {
                 mw = new LannoLor.DraratiaWindow(process, options.ClippingButtonText);
+                // The files checked and started: under Mono Process.MainModule is Mono's own binary.
+                mw.DraratiaFiles = options.DraratiaFiles;
             }
             else
             {
@@ -139,7 +141,9 @@ namespace LannoLor
             }
             btnLoad.Enabled = Directory.Exists(mw.DraratiaFiles.GOPFilePath);
 
-            this.Show(mw);
+            // Mono's Form.Show(owner) looks the owner up among its own controls and throws for
+            // another process's window, so under Mono the tool shows without that owner.
+            if (Type.GetType("Mono.Runtime") != null) { this.Show(); } else { this.Show(mw); }
         }
 
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)

@@ -545,7 +545,8 @@ namespace LannoLor
                 bool end = false;
 
                 // プロセスが入力待ちになるまで最大 10 sec
-                if (this.Process.WaitForInputIdle(10000))
+                // (Mono's WaitForInputIdle returns false at once, so under Mono the file is checked.)
+                if (this.Process.WaitForInputIdle(10000) || Type.GetType("Mono.Runtime") != null)
                 {
                     // チェック回数は LOOP_CNTのCONST
                     for (int i = 0; i < LOOP_CNT; i++)
