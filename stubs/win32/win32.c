@@ -10,6 +10,8 @@
  * user32:   MessageBox prints to standard error and answers IDOK. The window calls are answered
  *           by the running cutter stand-in (stubs/DraratiaCut) over a Unix-domain socket, path
  *           $DRARATIA_SOCKET or /tmp/draratia-cut.sock; with none running there are no windows.
+ *           FindWindowEx waits up to 5 s for a stand-in that is still starting, as WaitForInputIdle
+ *           would (under Mono it returns at once); the other calls answer at once.
  */
 #include <ctype.h>
 #include <stdarg.h>
@@ -25,7 +27,7 @@
 #define WM_SETTEXT 0x000C
 #define WM_GETTEXT 0x000D
 #define LB_GETTEXT 0x0189
-#define WAIT_TRIES 50 /* 100 ms each: how long a window call waits for the stand-in to answer */
+#define WAIT_TRIES 50 /* 100 ms each: how long FindWindowEx waits for the stand-in to answer */
 
 typedef int (*EnumWindowsProc)(long hWnd, long lParam);
 typedef struct { int left, top, right, bottom; } RECT;
@@ -152,8 +154,8 @@ int MessageBox(long hWnd, const char *text, const char *caption, unsigned option
 }
 
 /* Sends one request line to the cutter stand-in and reads its one-line answer: numbers, then
-   optionally a tab and a text. No stand-in within the wait: the answer is empty (all zero). */
-static char *ask(char *reply, size_t size, const char *fmt, ...)
+   optionally a tab and a text. No stand-in within the tries: the answer is empty (all zero). */
+static char *ask_tries(int tries, char *reply, size_t size, const char *fmt, ...)
 {
 	char request[8192];
 	va_list ap;
@@ -168,12 +170,13 @@ static char *ask(char *reply, size_t size, const char *fmt, ...)
 	const char *path = getenv("DRARATIA_SOCKET");
 	strncpy(addr.sun_path, path && *path ? path : "/tmp/draratia-cut.sock", sizeof addr.sun_path - 1);
 	int fd = -1;
-	for (int i = 0; fd < 0 && i < WAIT_TRIES; i++) {
+	for (int i = 0; fd < 0 && i < tries; i++) {
 		fd = socket(AF_UNIX, SOCK_STREAM, 0);
 		if (connect(fd, (struct sockaddr *)&addr, sizeof addr) != 0) {
 			close(fd);
 			fd = -1;
-			usleep(100000);
+			if (i + 1 < tries)
+				usleep(100000);
 		}
 	}
 	if (fd < 0)
@@ -189,6 +192,8 @@ static char *ask(char *reply, size_t size, const char *fmt, ...)
 	return reply;
 }
 
+#define ask(...) ask_tries(1, __VA_ARGS__)
+
 /* The text of an answer, after its tab. */
 static const char *text_of(const char *reply)
 {
@@ -202,7 +207,7 @@ static const char *text_of(const char *reply)
 long FindWindowEx(long parent, long childAfter, const char *className, const char *windowName)
 {
 	char r[256];
-	return atol(ask(r, sizeof r, "FindWindowEx\t%ld\t%ld\t%c%s\t%c%s", parent, childAfter, STR(className), STR(windowName)));
+	return atol(ask_tries(WAIT_TRIES, r, sizeof r, "FindWindowEx\t%ld\t%ld\t%c%s\t%c%s", parent, childAfter, STR(className), STR(windowName)));
 }
 
 long GetDlgItem(long hDlg, int id)
