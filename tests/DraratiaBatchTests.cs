@@ -8,8 +8,9 @@ namespace LannoLor.Tests
 {
     /// <summary>
     /// DraratiaBatch.exe run as a process, with the cutter stand-in copied to a temporary folder.
-    /// The tests of one class run one at a time.
+    /// The tests that start the stand-in (collection "cutter") run one at a time.
     /// </summary>
+    [Collection("cutter")]
     public class DraratiaBatchTests
     {
         readonly string dir = Files.TempFolder();
@@ -18,12 +19,7 @@ namespace LannoLor.Tests
 
         public DraratiaBatchTests()
         {
-            string cutFolder = Directory.CreateDirectory(Path.Combine(dir, "cut")).FullName;
-            foreach (string file in new[] { "DraratiaCut.exe", "LannoLorClipConv.exe" })
-            {
-                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(cutFolder, file));
-            }
-            cutter = Path.Combine(cutFolder, "DraratiaCut.exe");
+            cutter = Files.Cutter(dir);
             Directory.CreateDirectory(Path.Combine(dir, "lists"));
         }
 

@@ -49,6 +49,19 @@ namespace LannoLor.Tests
             return ms.ToArray();
         }
 
+        /// <summary>
+        /// The cutter stand-in, with the converter it uses, copied to the folder "cut" of dir.
+        /// </summary>
+        public static string Cutter(string dir)
+        {
+            string cutFolder = Directory.CreateDirectory(Path.Combine(dir, "cut")).FullName;
+            foreach (string file in new[] { "DraratiaCut.exe", "LannoLorClipConv.exe" })
+            {
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(cutFolder, file));
+            }
+            return Path.Combine(cutFolder, "DraratiaCut.exe");
+        }
+
         public static string Write(string folder, string name, byte[] bytes)
         {
             string path = Path.Combine(folder, name);
