@@ -236,7 +236,7 @@ namespace LannoLor.Stubs
                 case "IsWindowEnabled":
                     return exists ? "1" : "0";
                 case "GetWindowThreadProcessId":
-                    return exists || a[1] == "0" ? pid + " " + pid : "0 0";
+                    return exists ? pid + " " + pid : "0 0";
                 case "AttachThreadInput":
                     return a[2] == pid.ToString() ? "1" : "0";
                 case "EnumWindows":
