@@ -104,8 +104,9 @@ namespace LannoLor.ClipConv
 		void RewriteTSFilePath( string tsFilePath )
 		{
 			byte[] bytes = Encoding.Default.GetBytes( tsFilePath );
-			// FilePath is marshalled as ByValTStr into a field that ends at offset 500; paths of
-			// 500 bytes or more in the system ANSI encoding are rejected.
+			// FilePath is marshalled as ByValTStr into the 500-byte field before offset 500, which
+			// holds 499 bytes and the terminator; paths of 500 bytes or more in the system ANSI
+			// encoding are rejected.
 			if ( bytes.Length >= 500 )
 			{
 				throw new ArgumentOutOfRangeException( "新しいファイルのパスが長すぎます" );
@@ -152,9 +153,9 @@ namespace LannoLor.ClipConv
 			using ( StreamReader sr = new StreamReader( gopFilePath ) )
 			{
 				string gopLine = sr.ReadLine();
-				// The first line must start with "TS_CUT"; a file with no lines at all throws
-				// NullReferenceException here.
-				if ( !gopLine.StartsWith( "TS_CUT" ) )
+				// The first line must start with "TS_CUT"; a file with no lines at all is refused
+				// the same way.
+				if ( gopLine == null || !gopLine.StartsWith( "TS_CUT" ) )
 				{
 					throw new InvalidDataException( "GOPファイルを認識できませんでした" );
 				}
@@ -280,10 +281,9 @@ namespace LannoLor.ClipConv
 	public class ClipItem
 	{
 		/// <summary>
-		/// Up to 250 characters are stored in a 500-byte slot, which suggests wide characters under
-		/// the marshaller's character set.
+		/// The path in the system ANSI encoding, in a 500-byte slot ended by a zero byte.
 		/// </summary>
-		[MarshalAs( UnmanagedType.ByValTStr, SizeConst = 250 )]
+		[MarshalAs( UnmanagedType.ByValTStr, SizeConst = 500 )]
 		[FieldOffset( 0 )]
 		public string FilePath;
 

@@ -88,8 +88,8 @@ namespace LannoLor
 				using (StreamReader sr = new StreamReader(path))
 				{
 					String line = sr.ReadLine();
-					// Throws on an empty file too, because ReadLine then returns null.
-					if (!line.StartsWith("TS_CUT", StringComparison.InvariantCultureIgnoreCase))
+					// An empty file, where ReadLine returns null, is refused the same way.
+					if (line == null || !line.StartsWith("TS_CUT", StringComparison.InvariantCultureIgnoreCase))
 						throw new InvalidDataException("GOPファイルと認識できませんでした");
 					bool flag = false;
 					GOPFile file = new GOPFile();
