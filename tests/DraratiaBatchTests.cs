@@ -106,6 +106,7 @@ namespace LannoLor.Tests
 
             Assert.Equal(0, code);
             Assert.Contains("まで待機します", output);
+            Assert.Single(output.Split('\n'), line => line.Contains(":")); // to a pipe: the start time, and no clock
             Assert.True(DateTime.Now >= start.AddMilliseconds(-start.Millisecond), "ended before the start time");
             Assert.True(watch.Elapsed.TotalSeconds >= 1);
         }

@@ -20,6 +20,8 @@ namespace LannoLor.Tests
             Assert.Equal(new TimeSpan(0, 12, 34, 56, 789), TS.GetPTSSpan("12:34:56;789"));
             Assert.Equal(new TimeSpan(1, 2, 0, 0, 500), TS.GetPTSSpan("26:00:00;500"));
             Assert.Throws<ArgumentException>(() => TS.GetPTSSpan("xx:00:00;000"));
+            Assert.Equal("26:03:04;005", TS.ToPTSString(new TimeSpan(1, 2, 3, 4, 5)));
+            Assert.Equal(new TimeSpan(1, 2, 3, 4, 5), TS.GetPTSSpan(TS.ToPTSString(new TimeSpan(1, 2, 3, 4, 5))));
         }
 
         [Fact]

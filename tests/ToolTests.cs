@@ -109,6 +109,7 @@ namespace LannoLor.Tests
             Assert.Equal(new ulong[] { 450000, 1800000 }, items.Select(i => i.PTSStart));
             Assert.Equal(new ulong[] { 1395000, 2700000 }, items.Select(i => i.PTSEnd));
             Assert.All(items, i => Assert.Equal(188u, i.PacketSize));
+            Assert.Equal(DraratiaWindow.SaveResult.Success, mw.SaveClip(bin)); // over the file saved before
         }
 
         [Fact]

@@ -112,6 +112,7 @@ namespace LannoLor
                 result = false;
             }
             // [END] Murdoc終了
+            process.Dispose();
 
             return result;
         }

@@ -75,9 +75,13 @@ namespace LannoLor
                         while (option.StartTime > DateTime.Now)
                         {
                             // Redraws the clock on the same console line once a second until the
-                            // start time passes.
-                            Console.SetCursorPosition(0, Console.CursorTop);
-                            Console.Write(DateTime.Now.ToString());
+                            // start time passes; output to a file or pipe has no cursor, so there
+                            // it only waits.
+                            if (!Console.IsOutputRedirected)
+                            {
+                                Console.SetCursorPosition(0, Console.CursorTop);
+                                Console.Write(DateTime.Now.ToString());
+                            }
                             Thread.Sleep(1000);
                         }
 

@@ -519,7 +519,8 @@ namespace LannoLor
             if (File.Exists(path))
             {
                 FileInfo fi = new FileInfo(path);
-                lastUpdateTime = fi.LastWriteTime;
+                // One tick past the old write time, so the file left unchanged is not taken as saved.
+                lastUpdateTime = fi.LastWriteTime.AddTicks(1);
             }
 
             // ファイルの保存を叩く

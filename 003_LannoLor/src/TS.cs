@@ -53,10 +53,11 @@ namespace LannoLor
 			int minutes = span.Minutes;
 			int seconds = span.Seconds;
 			int milliseconds = span.Milliseconds;
-			// Only a single extra day is folded back into hours; fields are written unpadded.
+			// Only a single extra day is folded back into hours; written as "HH:MM:SS;fff", the
+			// layout that GetPTSSpan reads.
 			if (0 < span.Days)
 				hours += 24;
-			return String.Format("{0}:{1};{2}:{3}", hours, minutes, seconds, milliseconds);
+			return String.Format("{0:00}:{1:00}:{2:00};{3:000}", hours, minutes, seconds, milliseconds);
 		}
 
 		/// <summary>
