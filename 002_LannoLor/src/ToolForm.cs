@@ -461,10 +461,11 @@ namespace LannoLor
             }
             catch (Exception ex)
             {
-                // Any failure while polling the cutter closes the tool and leaves the timer
-                // stopped.
+                // Any failure while polling the cutter closes the tool; while the cutter still runs
+                // the close is refused, and the polling goes on.
                 ShowMessageBox(ex.Message);
                 this.Close();
+                if (!mw.Process.HasExited) { timer1.Start(); }
                 return;
             }
             timer1.Start();
@@ -495,7 +496,7 @@ namespace LannoLor
 
         private void btnLoad_Click(object sender, EventArgs e)
         {
-            var ofd = new OpenFileDialog();
+            using var ofd = new OpenFileDialog();
             ofd.Filter = "ClipList|*.bin";
             if (ofd.ShowDialog() == DialogResult.OK)
             {
@@ -504,7 +505,8 @@ namespace LannoLor
                 // The GOP text file is looked up by the source's full file name with ".txt" added.
                 string gopPath = Path.Combine(mw.DraratiaFiles.GOPFilePath, commonFileName + ".txt");
                 string binPath = ofd.FileName;
-                string outBinPath = Path.Combine(mw.OutputPath, Path.ChangeExtension(commonFileName, "bin"));
+                // Beside the output file: OutputPath is the output TS file's path, not a folder.
+                string outBinPath = Path.Combine(Path.GetDirectoryName(mw.OutputPath), Path.ChangeExtension(commonFileName, "bin"));
                 try
                 {
 
