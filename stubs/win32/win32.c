@@ -1,6 +1,6 @@
 /*
  * Stand-in for the Windows DLLs user32.dll, kernel32.dll and powrprof.dll, so that the class API
- * of LannoLor (003_LannoLor/src/API.cs) runs under Mono off Windows. Mono loads it as
+ * of LannoLor (DraratiaBatch/src/API.cs) runs under Mono off Windows. Mono loads it as
  * libuser32.so, libkernel32.so and libpowrprof.so from the assembly's folder or LD_LIBRARY_PATH.
  * Only the entry points and string forms that API declares (ANSI: strings are UTF-8 char*).
  *
