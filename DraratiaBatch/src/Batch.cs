@@ -54,7 +54,7 @@ namespace LannoLor
             if (host.hClippingButton == IntPtr.Zero)
             {
                 Console.WriteLine("Clippingボタンが見つかりませんでした");
-                Environment.ExitCode = 30;
+                Environment.ExitCode = (int)ErrorLevel.WorkError;
                 result = false;
             }
             else
@@ -108,7 +108,7 @@ namespace LannoLor
             if (!process.WaitForExit(10000))
             {
                 Console.WriteLine("閉じることが出来ませんでした");
-                Environment.ExitCode = 30;
+                Environment.ExitCode = (int)ErrorLevel.WorkError;
                 result = false;
             }
             // [END] Murdoc終了
@@ -133,14 +133,14 @@ namespace LannoLor
 
                 case WorkDialogResult.WorkError:
                     Console.WriteLine("DraratiaCutterが想定外の動作をしています");
-                    Environment.ExitCode = 30;
+                    Environment.ExitCode = (int)ErrorLevel.WorkError;
                     return false;
 
                 case WorkDialogResult.DraratiaError:
                     Console.WriteLine("DraratiaCutterでエラーが表示されました");
                     if (errorAction != Options.ErrorActionEnum.None)
                     {
-                        Environment.ExitCode = 10;
+                        Environment.ExitCode = (int)ErrorLevel.DraratiaError;
                     }
                     if (errorAction == Options.ErrorActionEnum.Exit)
                     {

@@ -15,7 +15,7 @@ namespace LannoLor
         {
             // Exit codes: 0 success, 2 bad executable, 10 cutter error dialog with /EC or /EE, 20
             // batch list rejected, 30 automation failure, 255 unexpected exception.
-            Environment.ExitCode = 0;
+            Environment.ExitCode = (int)ErrorLevel.Success;
 
             try
             {
@@ -61,7 +61,7 @@ namespace LannoLor
                         Console.WriteLine(filepath);
                     }
 
-                    Environment.ExitCode = 20;
+                    Environment.ExitCode = (int)ErrorLevel.InputError;
                     return;
                 }
 
@@ -103,7 +103,7 @@ namespace LannoLor
 
                 // ExitCode may already be 10 from a continued cutter error, in which case the
                 // success message is not printed.
-                if (Environment.ExitCode == 0)
+                if (Environment.ExitCode == (int)ErrorLevel.Success)
                 {
                     Console.WriteLine("正常に終了");
                 }
@@ -122,7 +122,7 @@ namespace LannoLor
                 // Any exception, including a bad /D date or a missing option value, ends here with
                 // code 255.
                 Console.WriteLine(ex.Message);
-                Environment.ExitCode = 255;
+                Environment.ExitCode = (int)ErrorLevel.Unknown;
                 return;
             }
         }

@@ -69,8 +69,8 @@ namespace LannoLor
 		public void ClickOK()
 		{
 			// Sends WM_LBUTTONDOWN then WM_LBUTTONUP to simulate a click.
-			API.SendMessage(this.hOK, 0x201, IntPtr.Zero, IntPtr.Zero);
-			API.SendMessage(this.hOK, 0x202, IntPtr.Zero, IntPtr.Zero);
+			API.SendMessage(this.hOK, API.WM_LBUTTONDOWN, IntPtr.Zero, IntPtr.Zero);
+			API.SendMessage(this.hOK, API.WM_LBUTTONUP, IntPtr.Zero, IntPtr.Zero);
 		}
 	}
 }

@@ -9,7 +9,7 @@ namespace LannoLor
     public class ListData : IEquatable<ListData>
     {
         /// <summary>
-        /// Not used in the shown code.
+        /// Seconds between two clips of one file from which the tool warns of a long cut.
         /// </summary>
         public const int CUT_SPAN_LIMIT = 300;
 

@@ -339,13 +339,11 @@ namespace LannoLor
                                 }
                                 if (item != IntPtr.Zero)
                                 {
-                                    const uint WM_LBUTTONDOWN = 0x0201;
-                                    const uint WM_LBUTTONUP = 0x0202;
                                     // A button-down followed by a button-up is sent as a click;
                                     // each SendMessage returns only after the target window has
                                     // handled it.
-                                    API.SendMessage(item, WM_LBUTTONDOWN, IntPtr.Zero, IntPtr.Zero);
-                                    API.SendMessage(item, WM_LBUTTONUP, IntPtr.Zero, IntPtr.Zero);
+                                    API.SendMessage(item, API.WM_LBUTTONDOWN, IntPtr.Zero, IntPtr.Zero);
+                                    API.SendMessage(item, API.WM_LBUTTONUP, IntPtr.Zero, IntPtr.Zero);
                                 }
                             }
                         }
@@ -369,7 +367,7 @@ namespace LannoLor
                                 ShowMessageBox("時間が逆転しています");
                                 break;
                             }
-                            if (ts.TotalSeconds >= 60 * 5)
+                            if (ts.TotalSeconds >= ListData.CUT_SPAN_LIMIT)
                             {
                                 ShowMessageBox("カット時間が長いです");
                                 break;
