@@ -1,4 +1,3 @@
-using LannoLor;
 using System;
 using System.Diagnostics;
 using System.Threading;
@@ -179,7 +178,6 @@ namespace LannoLor
             {
                 object[] p = (object[])param;
                 DraratiaWindow mw2 = (DraratiaWindow)p[0];
-                Options op2 = (Options)p[1];
 
                 // Polls every 100 ms so a brief dialog shown during the click is still caught.
                 while (!dialogcheck)

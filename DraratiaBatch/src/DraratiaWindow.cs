@@ -247,7 +247,7 @@ namespace LannoLor
         public ListData GetCurrentListData()
         {
             List<ListData> list = this.GetListData();
-            int cur = ((IntPtr)API.SendMessage(this.hListBox, API.LB_GETCURSEL, 0, 0)).ToInt32();
+            int cur = API.SendMessage(this.hListBox, API.LB_GETCURSEL, 0, 0).ToInt32();
             // LB_GETCURSEL returns -1 when nothing is selected.
             if (cur == -1 || cur >= ListCount)
             {
@@ -269,8 +269,8 @@ namespace LannoLor
             {
                 StringBuilder sb;
                 // The returned length excludes the terminator; the StringBuilder grows as needed.
-                int size = ((IntPtr)API.SendMessage(this.hListBox,
-                    API.LB_GETTEXTLEN, i, (StringBuilder)null)).ToInt32();
+                int size = API.SendMessage(this.hListBox,
+                    API.LB_GETTEXTLEN, i, (StringBuilder)null).ToInt32();
                 sb = new StringBuilder(size);
                 API.SendMessage(this.hListBox, API.LB_GETTEXT, i, sb);
                 listdata.Add(sb.ToString());

@@ -18,9 +18,8 @@ namespace LannoLor
 		public static FileDialog FindFileDialog(int processID, int tryCount, int sleepMs)
 		{
 			IntPtr hDialog = IntPtr.Zero;
-			bool flag = false;
 			// Rescans all top-level windows on each try, sleeping between tries.
-			for (int i = 0; i < tryCount && !flag; i++)
+			for (int i = 0; i < tryCount; i++)
 			{
 				hDialog = IntPtr.Zero;
 				while (true)

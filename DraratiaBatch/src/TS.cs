@@ -24,8 +24,7 @@ namespace LannoLor
 					hh -= 24;
 					s = "1." + hh.ToString("00") + s.Substring(2);
 				}
-				TimeSpan span = TimeSpan.Parse(s);
-				return span;
+				return TimeSpan.Parse(s);
 			}
 			// Thrown when the first two characters are not an integer.
 			throw new ArgumentException();
