@@ -126,17 +126,17 @@ namespace LannoLor
             get
             {
                 // Collects output paths that already exist.
-                List<string> notExists = new List<string>();
+                List<string> exists = new List<string>();
 
                 foreach (Batch b in this.List)
                 {
                     if (File.Exists(b.OutputPath))
                     {
-                        notExists.Add(b.OutputPath);
+                        exists.Add(b.OutputPath);
                     }
                 }
 
-                return notExists;
+                return exists;
             }
         }
 

@@ -34,24 +34,24 @@ namespace LannoLor
 
             FindPTSLabel();
 
-            IntPtr iPtr = IntPtr.Zero;
+            IntPtr hEdit = IntPtr.Zero;
             // Walks every Edit child; the last visible read-only one becomes the source box and
             // the last visible editable one the output box.
             while (true)
             {
-                iPtr = API.FindWindowEx(this.Handle, iPtr, "Edit", null);
-                if (iPtr == IntPtr.Zero) { break; }
+                hEdit = API.FindWindowEx(this.Handle, hEdit, "Edit", null);
+                if (hEdit == IntPtr.Zero) { break; }
 
-                uint style = (uint)API.GetWindowLong_Style(iPtr);
+                uint style = (uint)API.GetWindowLong_Style(hEdit);
                 if ((style & 0x10000000u) == 0x10000000u) // WS_VISIBLE
                 {
                     if ((style & 0x800u) == 0x800u) // ES_READONLY
                     {
-                        this.hOriginalTextBox = iPtr;
+                        this.hOriginalTextBox = hEdit;
                     }
                     else
                     {
-                        this.hOutputTextBox = iPtr;
+                        this.hOutputTextBox = hEdit;
                     }
                 }
 

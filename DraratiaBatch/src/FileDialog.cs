@@ -28,9 +28,9 @@ namespace LannoLor
 					hDialog = API.FindWindowEx(IntPtr.Zero, hDialog, "#32770", "ファイル選択");
 					if (hDialog == IntPtr.Zero)
 						break;
-					uint dialogID = 0;
-					API.GetWindowThreadProcessId(hDialog, out dialogID);
-					if (dialogID != processID)
+					uint dialogProcessID = 0;
+					API.GetWindowThreadProcessId(hDialog, out dialogProcessID);
+					if (dialogProcessID != processID)
 						continue;
 					if (!API.IsWindowVisible(hDialog))
 						continue;

@@ -91,7 +91,7 @@ namespace LannoLor
 					// An empty file, where ReadLine returns null, is refused the same way.
 					if (line == null || !line.StartsWith("TS_CUT", StringComparison.InvariantCultureIgnoreCase))
 						throw new InvalidDataException("GOPファイルと認識できませんでした");
-					bool flag = false;
+					bool hasLast = false;
 					GOPFile file = new GOPFile();
 					List<long> list = null;
 					while (sr.Peek() != -1)
@@ -99,7 +99,7 @@ namespace LannoLor
 						line = sr.ReadLine();
 						if (line.StartsWith("LAST", StringComparison.InvariantCultureIgnoreCase))
 						{
-							flag = true;
+							hasLast = true;
 							break;
 						}
 						String[] splited = line.Split(',');
@@ -118,7 +118,7 @@ namespace LannoLor
 						list.Add(pts);
 					}
 					// A file without a LAST line is rejected even if all rows parsed.
-					if (!flag)
+					if (!hasLast)
 						throw new InvalidDataException("GOPファイルの終端を認識できませんでした");
 					return file;
 				}
@@ -130,15 +130,15 @@ namespace LannoLor
 			public int SearchIndex(TimeSpan pts)
 			{
 				// Converts the time span to 90 kHz ticks; 1.5 s gives 135000.
-				long tmp = (pts.Days * 86400 + pts.Hours * 3600 + pts.Minutes * 60 + pts.Seconds) * (long)90000;
-				tmp += pts.Milliseconds * 90000 / 1000;
+				long target = (pts.Days * 86400 + pts.Hours * 3600 + pts.Minutes * 60 + pts.Seconds) * (long)90000;
+				target += pts.Milliseconds * 90000 / 1000;
 				if (lists.Count == 0)
 					return 0;
 				if (lists.Count == 1)
 				{
 					if (lists[0].Count == 0)
 						return 0;
-					if (tmp <= lists[0][0])
+					if (target <= lists[0][0])
 						return 0;
 				}
 				// Running offset so the returned position counts across all runs.
@@ -146,7 +146,7 @@ namespace LannoLor
 				foreach (List<long> l in lists)
 				{
 					// Only a run whose first and last values bracket the target is searched.
-					if (l[0] <= tmp && l[l.Count - 1] >= tmp)
+					if (l[0] <= target && l[l.Count - 1] >= target)
 					{
 						int first = 0;
 						int last = l.Count - 1;
@@ -159,8 +159,8 @@ namespace LannoLor
 							// returned.
 							if (first == middle)
 							{
-								long f1 = tmp - firstValue;
-								long f2 = lastValue - tmp;
+								long f1 = target - firstValue;
+								long f2 = lastValue - target;
 								if (f1 < f2)
 								{
 									return index + first;
@@ -174,8 +174,8 @@ namespace LannoLor
 									// 90) decide; a remaining tie picks the earlier entry.
 									firstValue = (long)(Math.Round(firstValue / 90.0, MidpointRounding.AwayFromZero) * 90.0);
 									lastValue = (long)(Math.Round(lastValue / 90.0, MidpointRounding.AwayFromZero) * 90.0);
-									f1 = tmp - firstValue;
-									f2 = lastValue - tmp;
+									f1 = target - firstValue;
+									f2 = lastValue - target;
 									if (f1 < f2)
 									{
 										return index + first;
@@ -188,10 +188,10 @@ namespace LannoLor
 								return index + first;
 							}
 							long middleValue = l[middle];
-							if (middleValue == tmp) {    // ぴったり
+							if (middleValue == target) {    // ぴったり
 								return index + middle;
 							}
-							else if (tmp < middleValue)
+							else if (target < middleValue)
 								last = middle;
 							else
 								first = middle;

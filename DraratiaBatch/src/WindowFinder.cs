@@ -11,7 +11,7 @@ namespace LannoLor
 		private uint processID;
 		private string className;
 		private IEnumerable<string> excludeTitles;
-		Dictionary<IntPtr, string> dic = new Dictionary<IntPtr, string>();
+		Dictionary<IntPtr, string> windows = new Dictionary<IntPtr, string>();
 
 		/// <summary>
 		/// ダイアログを検索する
@@ -32,14 +32,14 @@ namespace LannoLor
 
 		public static Dictionary<IntPtr, string> FindWindows(IntPtr hOwner, string className, IEnumerable<string> excludeTitles)
 		{
-			WindowFinder result = new WindowFinder();
-			result.hOwner = hOwner;
-			result.className = className;
-			result.excludeTitles = excludeTitles;
-			API.GetWindowThreadProcessId(hOwner, out result.processID);
+			WindowFinder finder = new WindowFinder();
+			finder.hOwner = hOwner;
+			finder.className = className;
+			finder.excludeTitles = excludeTitles;
+			API.GetWindowThreadProcessId(hOwner, out finder.processID);
 			// ダイアログ検索
-			API.EnumWindows(new API.EnumWindowsProc(result.EnumDialogProc), IntPtr.Zero);
-			return result.dic;
+			API.EnumWindows(new API.EnumWindowsProc(finder.EnumDialogProc), IntPtr.Zero);
+			return finder.windows;
 		}
 
 		private bool EnumDialogProc(IntPtr hWnd, IntPtr lParam)
@@ -55,17 +55,17 @@ namespace LannoLor
 			if (!string.IsNullOrEmpty(className) && API.GetClassName(hWnd) != className)
 				return true;
 			string text = API.GetText(hWnd);
-			bool flag = false;
+			bool excluded = false;
 			if(excludeTitles != null) {
 				foreach (string s in excludeTitles) {
 					// Titles matching any excluded string exactly are left out.
 					if (text == s) {
-						flag = true;
+						excluded = true;
 					}
 				}
 			}
-			if (!flag)
-				dic.Add(hWnd, text);
+			if (!excluded)
+				windows.Add(hWnd, text);
 			return true;
 		}
 	}

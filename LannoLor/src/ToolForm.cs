@@ -100,10 +100,10 @@ namespace LannoLor
             }
             // Cancelling the dialog is not handled separately here; the file check that follows
             // decides whether to quit.
-            var method = op.DraratiaFiles.CheckFiles();
-            if (method != DraratiaFiles.FileStatus.Success)
+            var status = op.DraratiaFiles.CheckFiles();
+            if (status != DraratiaFiles.FileStatus.Success)
             {
-                MessageBox.Show(DraratiaFiles.GetStatusString(method));
+                MessageBox.Show(DraratiaFiles.GetStatusString(status));
                 return;
             }
             ProcessStartInfo psi = new ProcessStartInfo(op.DraratiaFiles.ExePath);
@@ -315,14 +315,14 @@ namespace LannoLor
             {
                 if (!opGOPNone.Checked)
                 {
-                    var v = mw.FindDialogs();
-                    if (v.Count > 0)
+                    var dialogs = mw.FindDialogs();
+                    if (dialogs.Count > 0)
                     {
-                        foreach (IntPtr hWnd in v.Keys)
+                        foreach (IntPtr hWnd in dialogs.Keys)
                         {
                             // Only a visible dialog tagged "question" gets an automatic answer, so
                             // a hidden or already dismissed dialog is never clicked.
-                            if (v[hWnd] == "question" && API.IsWindowVisible(hWnd))
+                            if (dialogs[hWnd] == "question" && API.IsWindowVisible(hWnd))
                             {
                                 IntPtr item = IntPtr.Zero;
                                 if (this.opGOPYes.Checked)

@@ -25,23 +25,23 @@ namespace LannoLor.ClipConv
 			{
 				// Header構造体を読み込む
 				int size = Marshal.SizeOf( typeof( ClipHeader ) );
-				byte[] bHeader = new byte[size];
+				byte[] buffer = new byte[size];
 				// The return value of Read is ignored, so a short file leaves the remaining buffer
 				// bytes as zero or as data from the previous item.
-				fs.Read( bHeader, 0, bHeader.Length );
+				fs.Read( buffer, 0, buffer.Length );
 				ClipHeader header;
-				GCHandle hHandle = GCHandle.Alloc( bHeader, GCHandleType.Pinned );
+				GCHandle hHandle = GCHandle.Alloc( buffer, GCHandleType.Pinned );
 				header = (ClipHeader)Marshal.PtrToStructure( hHandle.AddrOfPinnedObject(), typeof( ClipHeader ) );
 				hHandle.Free();
 
 				// ClipItem構造体を一つずつ読む
 				ClipItem[] items = new ClipItem[header.ListCount];
 				size = Marshal.SizeOf( typeof( ClipItem ) );
-				bHeader = new byte[size];
+				buffer = new byte[size];
 				for ( int i = 0; i < header.ListCount; i++ )
 				{
-					fs.Read( bHeader, 0, bHeader.Length );
-					hHandle = GCHandle.Alloc( bHeader, GCHandleType.Pinned );
+					fs.Read( buffer, 0, buffer.Length );
+					hHandle = GCHandle.Alloc( buffer, GCHandleType.Pinned );
 					items[i] = (ClipItem)Marshal.PtrToStructure( hHandle.AddrOfPinnedObject(), typeof( ClipItem ) );
 					hHandle.Free();
 				}
